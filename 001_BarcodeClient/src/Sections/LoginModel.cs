@@ -1,5 +1,4 @@
 using Garnovo.BarcodeClient;
-using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace BarcodeClient.Sections
 {

@@ -11,7 +11,6 @@ using Garnovo.BarcodeClient;
 using Garnovo.BarcodeClient.Configuration;
 using Garnovo.BarcodeClient.Services;
 using Garnovo.BarcodeClient.Views;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
