@@ -70,6 +70,7 @@ namespace PhoneHost
                     Show(navigationPage.CurrentPage);
                 };
                 navigationPage.IsPlatformEnabled = true;
+                navigationPage.CurrentPage.IsPlatformEnabled = true;
                 Show(navigationPage);
                 app.SendStart();
             });
@@ -98,7 +99,12 @@ namespace PhoneHost
                 case "": break;
                 default: output.WriteLine("unknown command: " + words[0]); break;
             }
-            return IsClosed ? "(app closed)" + Environment.NewLine : Settle();
+            if (IsClosed)
+            {
+                output.WriteLine("(app closed)");
+                return string.Empty;
+            }
+            return Settle();
         }
 
         public void Dispose()
