@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Garnovo.BarcodeClient.Configuration;
+using Garnovo.BarcodeClient.Controls;
+using Garnovo.BarcodeClient.Sections;
 using Garnovo.BarcodeClient.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -23,6 +25,9 @@ namespace BarcodeClient.Tests
             Assert.Contains("Version: 1.0.0.0", screen);
             Assert.Contains("Configuration settings must be entered before logging in", screen);
             Assert.Contains("(Login) (disabled)", screen);
+            var icon = (IStreamImageSource) session.CurrentPage.ToolbarItems.Single().IconImageSource;
+            using var iconStream = await icon.GetStreamAsync();
+            Assert.NotNull(iconStream);
         }
 
         [Fact]
@@ -77,7 +82,11 @@ namespace BarcodeClient.Tests
             Assert.Contains("[Item]", session.Run("tap Move Stock"));
             await new PluginsService(ServiceFactory.CreateClient()).GetExcludedClientSections();
             Assert.True(session.Server.Logged("section 'Move Stock'"));
-            Assert.Contains("[date] <not set>", session.Run("back", "tap Stock Count"));
+            Assert.Contains("!! CameraScanEntryBehavior: BindableOnLongClicked", session.Run("back", "tap Receive", "tap Barcode"));
+            Assert.Contains("[date] <not set>", session.Run("ok", "back", "tap Stock Count"));
+            var countDate = ((StackLayout) ((BarcodeSectionPage) session.CurrentPage).Screen).Children.OfType<NullableDatePicker>().Single();
+            countDate.Date = new System.DateTime(2026, 12, 1);
+            Assert.Contains("[date] 01 Dec 2026", session.Run(""));
 
             session.Run("back");
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -90,6 +92,18 @@ namespace BarcodeClient.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, await client.GetByteArrayAsync("Labels/1", decompress: true));
             Assert.Equal(HttpStatusCode.Conflict, (await client.PutJsonAsync("Labels/1", 5, throwOnFail: false)).StatusCode);
             Assert.Equal("Taken", (await Assert.ThrowsAsync<ServiceException>(() => client.PostJsonAsync<int, int>("Labels", 5))).Message);
+        }
+
+        [Fact]
+        public void NameValueCollection_AddsNumbersInvariantAndSkipsNull()
+        {
+            var collection = new NameValueCollection();
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+
+            collection.Add("weight", (double?) 2.5);
+            collection.Add("count", (int?) null);
+
+            Assert.Equal("weight=2.5", string.Join(",", collection.AllKeys.Select(o => o + "=" + collection[o])));
         }
 
         [Fact]
