@@ -4,7 +4,7 @@ namespace Garnovo.BarcodeClient.Services
     {
         protected ServiceBase(ServiceClient client)
         {
-            Client = client ?? throw new System.ArgumentNullException(nameof(client));
+            Client = client;
         }
 
         protected ServiceClient Client { get; }

@@ -25,11 +25,6 @@ namespace Garnovo.BarcodeClient.Services
                     ServerCertificateCustomValidationCallback?.Invoke(requestMessage, certificate, chain, sslErrors) ?? sslErrors == SslPolicyErrors.None
             })
         {
-            if (settings == null)
-            {
-                throw new ArgumentNullException(nameof(settings));
-            }
-
             // A trailing slash keeps a path in the Base URL when the relative routes are added.
             BaseAddress = new Uri(settings.BaseUrl.TrimEnd('/') + "/");
             DefaultRequestHeaders.Add("DeviceId", settings.DeviceId);
