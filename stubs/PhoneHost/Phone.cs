@@ -245,10 +245,16 @@ namespace PhoneHost
             {
                 foreach (var (item, view, isGroup) in Realise(collectionView))
                 {
+                    // An item shows as one line of its texts; its elements are still visited.
+                    var children = new List<VisualElement>();
                     var texts = new List<string>();
-                    Walk(view, (child, line) => { if (line != null) texts.Add(line); });
+                    Walk(view, (child, line) =>
+                    {
+                        children.Add(child);
+                        if (line != null) texts.Add(line);
+                    });
                     visit(view, (isGroup ? "# " : "  - ") + string.Join(" | ", texts));
-                    Walk(view, (child, line) => visit(child, null));
+                    children.Skip(1).ToList().ForEach(child => visit(child, null));
                 }
                 return;
             }

@@ -21,9 +21,10 @@ namespace Garnovo.BarcodeClient.Configuration
             lock (LockObject)
             {
                 ConfigurationSettings settings = null;
-                if (File.Exists(SettingsFilePath))
+                string settingsFilePath = SettingsFilePath;
+                if (File.Exists(settingsFilePath))
                 {
-                    settings = JsonConvert.DeserializeObject<ConfigurationSettings>(File.ReadAllText(SettingsFilePath));
+                    settings = JsonConvert.DeserializeObject<ConfigurationSettings>(File.ReadAllText(settingsFilePath));
                 }
 
                 settings = settings ?? new ConfigurationSettings();
