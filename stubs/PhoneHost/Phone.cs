@@ -2,13 +2,15 @@
 // Xamarin.Forms its platform services, registers the device's services, creates the App on the main
 // thread and starts it, and shows its pages as a renderer would (pages appear and disappear on push
 // and pop, alerts are shown and answered, list items are realised under their CollectionView).
-// The screen is text, and a command a line drives it: type, enter, tap, back, yes, no, ok, sleep,
-// resume, quit.
+// The screen is text, and a command a line drives it: type, enter, tap, date, back, yes, no, ok,
+// sleep, resume, quit. An open alert is modal: back answers it as its cancel button does, and the
+// page under it takes no typing, taps or dates until it is answered.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
@@ -84,11 +86,18 @@ namespace PhoneHost
         {
             string[] words = line.Trim().Split(' ', 2);
             string argument = words.Length > 1 ? words[1] : string.Empty;
+            if (!alerts.IsEmpty && new[] { "type", "enter", "tap", "date" }.Contains(words[0]))
+            {
+                output.WriteLine("an alert is open: answer it first");
+                return Settle();
+            }
             switch (words[0])
             {
                 case "type": mainThread.Invoke(() => Type(argument)); break;
                 case "enter": mainThread.Invoke(() => FindEntry(argument, out _)?.SendCompleted()); break;
                 case "tap": mainThread.Invoke(() => Tap(argument)); break;
+                case "date": mainThread.Invoke(() => PickDate(argument)); break;
+                case "back" when !alerts.IsEmpty: Answer(false); break;
                 case "back": mainThread.Invoke(() => IsClosed |= !app.MainPage.SendBackButtonPressed()); break;
                 case "yes": Answer(true); break;
                 case "no": Answer(false); break;
@@ -160,6 +169,20 @@ namespace PhoneHost
                 SetFocus(entry, true);
                 entry.Text = text;
             }
+        }
+
+        private void PickDate(string argument)
+        {
+            var picker = Elements().OfType<DatePicker>().FirstOrDefault();
+            if (picker == null || !DateTime.TryParse(argument, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+            {
+                output.WriteLine(picker == null ? "no date picker" : "not a date: " + argument);
+                return;
+            }
+            // The date dialog opens with the picker focused, and closes with it unfocused once a date is chosen.
+            SetFocus(picker, true);
+            ((IElementController) picker).SetValueFromRenderer(DatePicker.DateProperty, date);
+            SetFocus(picker, false);
         }
 
         private void Tap(string text)

@@ -82,11 +82,16 @@ namespace BarcodeClient.Tests
             Assert.Contains("[Item]", session.Run("tap Move Stock"));
             await new PluginsService(ServiceFactory.CreateClient()).GetExcludedClientSections();
             Assert.True(session.Server.Logged("section 'Move Stock'"));
-            Assert.Contains("!! CameraScanEntryBehavior: BindableOnLongClicked", session.Run("back", "tap Receive", "tap Barcode"));
-            Assert.Contains("[date] <not set>", session.Run("ok", "back", "tap Stock Count"));
-            var countDate = ((StackLayout) ((BarcodeSectionPage) session.CurrentPage).Screen).Children.OfType<NullableDatePicker>().Single();
-            countDate.Date = new System.DateTime(2026, 12, 1);
-            Assert.Contains("[date] 01 Dec 2026", session.Run(""));
+            Assert.Contains("!! CameraScanEntryBehavior: BindableOnLongClicked", session.Run("back", "tap Receive", "tap Barcode", "tap Barcode"));
+            string screen = session.Run("back");
+            Assert.StartsWith("== Receive ==", screen);
+            Assert.DoesNotContain("!!", screen);
+
+            // Today is the picker's own Date: choosing it selects nothing, yet the date is set.
+            Assert.Contains("[date] <not set>", session.Run("back", "tap Stock Count"));
+            string today = System.DateTime.Today.ToString("dd MMM yyyy");
+            Assert.Contains("[date] " + today, session.Run("date " + System.DateTime.Today.ToString("yyyy-MM-dd"), "type Quantity 5", "tap Count"));
+            Assert.Contains("5 counted on " + today, session.Output.ToString());
 
             session.Run("back");
 

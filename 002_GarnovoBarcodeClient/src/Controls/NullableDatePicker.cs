@@ -28,6 +28,8 @@ namespace Garnovo.BarcodeClient.Controls
         public NullableDatePicker()
         {
             DateSelected += (sender, e) => NullableDate = e.NewDate;
+            // The date dialog closes with the picker unfocused: a chosen date equal to Date selects nothing.
+            Unfocused += (sender, e) => NullableDate = Date;
         }
 
         public DateTime? NullableDate
