@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Garnovo.BarcodeClient.Configuration;
-using Garnovo.BarcodeClient.Controls;
-using Garnovo.BarcodeClient.Sections;
 using Garnovo.BarcodeClient.Services;
 using Xamarin.Forms;
 using Xunit;
