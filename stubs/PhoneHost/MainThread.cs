@@ -14,6 +14,8 @@ namespace PhoneHost
         private readonly Thread thread;
         private int pendingWork;
         private int runningOperations;
+        private long lastWorkTicks;
+        private static readonly object Probing = new object();
 
         public MainThread(Action<Exception> onUnhandledException)
         {
@@ -32,6 +34,10 @@ namespace PhoneHost
                     }
                     finally
                     {
+                        if (state != Probing)
+                        {
+                            Volatile.Write(ref lastWorkTicks, Environment.TickCount64);
+                        }
                         Interlocked.Decrement(ref pendingWork);
                     }
                 }
@@ -46,6 +52,12 @@ namespace PhoneHost
         /// a command) is still under way.
         /// </summary>
         public bool IsIdle => Volatile.Read(ref pendingWork) == 0 && Volatile.Read(ref runningOperations) == 0;
+
+        /// <summary>
+        /// True when nothing is queued and nothing has run for two seconds, while an async void
+        /// method still waits: it waits for the user, such as a section for a choice on a page it pushed.
+        /// </summary>
+        public bool IsWaitingForUser => Volatile.Read(ref pendingWork) == 0 && Environment.TickCount64 - Volatile.Read(ref lastWorkTicks) > 2000;
 
         public override void Post(SendOrPostCallback callback, object state)
         {
@@ -83,6 +95,21 @@ namespace PhoneHost
         }
 
         public void Invoke(Action action) => Send(_ => action(), null);
+
+        /// <summary>
+        /// Runs a look at the app on this thread that, unlike the app's own work, does not keep it
+        /// from waiting for the user.
+        /// </summary>
+        public T Probe<T>(Func<T> function)
+        {
+            T result = default;
+            using (var done = new ManualResetEventSlim())
+            {
+                Post(_ => { try { result = function(); } finally { done.Set(); } }, Probing);
+                done.Wait();
+            }
+            return result;
+        }
 
         public override void OperationStarted() => Interlocked.Increment(ref runningOperations);
 

@@ -354,8 +354,8 @@ namespace PhoneHost
         }
 
         /// <summary>
-        /// Waits until the main thread is idle and no page is busy, or an alert waits for an
-        /// answer, then prints the current page.
+        /// Waits until the main thread is idle (or waits for the user) and no page is busy, or an
+        /// alert waits for an answer, then prints the current page.
         /// </summary>
         private string Settle()
         {
@@ -364,8 +364,8 @@ namespace PhoneHost
             while (quietChecks < 5 && clock.Elapsed < TimeSpan.FromSeconds(60))
             {
                 Thread.Sleep(10);
-                bool busy = mainThread.Invoke(() => app.MainPage.Navigation.NavigationStack.Any(o => o.IsBusy));
-                quietChecks = !alerts.IsEmpty || (mainThread.IsIdle && !busy) ? quietChecks + 1 : 0;
+                bool busy = mainThread.Probe(() => app.MainPage.Navigation.NavigationStack.Any(o => o.IsBusy));
+                quietChecks = !alerts.IsEmpty || ((mainThread.IsIdle || mainThread.IsWaitingForUser) && !busy) ? quietChecks + 1 : 0;
             }
 
             string screen = mainThread.Invoke(() =>
