@@ -95,6 +95,10 @@ namespace BarcodeClient.Tests
 
             Assert.StartsWith("== Sections ==", session.Screen);
             Assert.False(ServiceFactory.CreateClient().DefaultRequestHeaders.Contains("Section"));
+
+            // Back from a page that the section pushed, before it has finished, does not run it again.
+            Assert.StartsWith("== Bin ==", session.Run("tap Pick Bin"));
+            Assert.StartsWith("== Pick Bin ==", session.Run("back"));
         }
 
         [Fact]
@@ -145,6 +149,22 @@ namespace BarcodeClient.Tests
             session.Run("ok", "tap Login");
             Assert.StartsWith("== Sections ==", session.Run("yes"));
             Assert.StartsWith("== Sections ==", session.Run("back", "yes", "type Username operator", "type Password barcode", "tap Login"));
+        }
+    }
+
+    /// <summary>
+    /// A section that asks for a bin on a page of its own and goes on once one is picked there.
+    /// </summary>
+    [Garnovo.BarcodeClient.Sections.BarcodeSection("Transfers", "Pick Bin")]
+    public class PickBinSection : Garnovo.BarcodeClient.Sections.IBarcodeSection
+    {
+        public async Task RunAsync(Garnovo.BarcodeClient.Sections.BarcodeSectionPage page)
+        {
+            var picked = new TaskCompletionSource<string>();
+            var bin = new Button { Text = "A1" };
+            bin.Clicked += (sender, e) => picked.TrySetResult(bin.Text);
+            await page.Navigation.PushAsync(new ContentPage { Title = "Bin", Content = bin });
+            page.Screen = new Label { Text = "Bin " + await picked.Task };
         }
     }
 }

@@ -74,14 +74,14 @@ namespace Garnovo.BarcodeClient.Sections
 
             SetSectionName();
 
+            // Set before RunAsync, so a reappearance while the section is still running (back from
+            // a page it pushed) does not start it again.
+            isInitialized = true;
+
             // SectionType must have a public parameterless constructor and implement
             // IBarcodeSection, or this throws inside an async void handler.
             var instance = (IBarcodeSection) System.Activator.CreateInstance(BarcodeSectionViewModel.SectionDetail.SectionType);
             await instance.RunAsync(this);
-
-            // Set only after RunAsync completes, so a reappearance while the section is still
-            // running starts it again.
-            isInitialized = true;
         }
 
         protected override void OnDisappearing()
