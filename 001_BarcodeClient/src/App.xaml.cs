@@ -38,7 +38,7 @@ namespace BarcodeClient
           (certificate.NotAfter > DateTime.Now) &&
           (certificate.NotBefore < DateTime.Now) &&
           certificate.Issuer.StartsWith("CN=", StringComparison.Ordinal) &&
-          certificate.Issuer.IndexOf(requestMessage.RequestUri.Host, 3, StringComparison.OrdinalIgnoreCase) == 3)
+          string.Equals(certificate.Issuer, "CN=" + requestMessage.RequestUri.Host, StringComparison.OrdinalIgnoreCase))
         {
           return true;
         }
@@ -93,8 +93,15 @@ namespace BarcodeClient
       this.isAuthenticated = Thread.CurrentPrincipal.Identity.IsAuthenticated;
       if (this.isAuthenticated)
       {
-        var authenticationService = new AuthenticationService(ServiceFactory.CreateClient());
-        await authenticationService.SignOut();
+        try
+        {
+          var authenticationService = new AuthenticationService(ServiceFactory.CreateClient());
+          await authenticationService.SignOut();
+        }
+        catch (HttpRequestException)
+        {
+          // The server is out of reach; resume signs in again.
+        }
       }
     }
 
@@ -113,7 +120,7 @@ namespace BarcodeClient
           var authenticationService = new AuthenticationService(ServiceFactory.CreateClient());
           await authenticationService.SignIn();
         }
-        catch (ServiceException ex)
+        catch (Exception ex) when (ex is ServiceException || ex is HttpRequestException)
         {
           await this.MainPage.DisplayAlert("Sign In Error", ex.Message, "OK");
         }

@@ -127,12 +127,13 @@ namespace BarcodeClient.Tests
             session.Run("resume");
             Assert.True(session.Server.Logged("POST /Account/SignIn user 'operator'"));
 
-            // A server that has forgotten the session refuses to sign it in again.
-            session.Run("sleep");
+            // A server out of reach fails the sign-in, and one that has forgotten the session refuses it.
             string url = session.Server.Url;
             await session.Server.DisposeAsync();
+            Assert.Contains("!! Sign In Error: Connection refused", session.Run("sleep", "resume"));
             session.Server = await TestServer.StartAsync(url);
-            Assert.Contains("!! Sign In Error: Authorization has been denied for this request.", session.Run("resume"));
+            Assert.Contains("!! Sign In Error: Authorization has been denied for this request.", session.Run("ok", "sleep", "resume"));
+            Assert.DoesNotContain("!! unhandled exception", session.Output.ToString());
         }
 
         [Fact]

@@ -129,7 +129,10 @@ namespace BarcodeClient.Sections
             {
                 try
                 {
-                    await pluginLoader.LoadAsync();
+                    if (!await pluginLoader.LoadAsync())
+                    {
+                        await this.ShowError("The plug-ins could not be loaded.");
+                    }
                 }
                 catch (Exception e)
                 {

@@ -114,20 +114,24 @@ namespace BarcodeClient.Sections
                 {
                     var authService = new AuthenticationService(ServiceFactory.CreateClient());
                     await authService.SignOut();
-
-                    // The principal is replaced on the main thread so that later reads of the
-                    // current principal from UI code see the signed-out identity.
-                    await Device.InvokeOnMainThreadAsync<IPrincipal>(() =>
-                    {
-                        var newIdentity = new GenericIdentity(String.Empty);
-                        var newPrincipal = new GenericPrincipal(newIdentity, Enumerable.Empty<string>().ToArray());
-                        Thread.CurrentPrincipal = newPrincipal;
-                        return newPrincipal;
-                    });
                 }
                 catch (ServiceException)
                 {
                 }
+                catch (System.Net.Http.HttpRequestException)
+                {
+                }
+
+                // The principal is replaced on the main thread so that later reads of the
+                // current principal from UI code see the signed-out identity, even when the server
+                // could not be reached.
+                await Device.InvokeOnMainThreadAsync<IPrincipal>(() =>
+                {
+                    var newIdentity = new GenericIdentity(String.Empty);
+                    var newPrincipal = new GenericPrincipal(newIdentity, Enumerable.Empty<string>().ToArray());
+                    Thread.CurrentPrincipal = newPrincipal;
+                    return newPrincipal;
+                });
             }
 
             // Setting these raises model change events, which refresh the commands and disable
