@@ -81,7 +81,7 @@ namespace PhoneHost
                     try { callback(state); }
                     catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
                     finally { done.Set(); }
-                }, null);
+                }, state);
                 done.Wait();
             }
             error?.Throw();
@@ -103,11 +103,7 @@ namespace PhoneHost
         public T Probe<T>(Func<T> function)
         {
             T result = default;
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(_ => { try { result = function(); } finally { done.Set(); } }, Probing);
-                done.Wait();
-            }
+            Send(_ => result = function(), Probing);
             return result;
         }
 
