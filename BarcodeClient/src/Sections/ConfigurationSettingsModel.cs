@@ -1,6 +1,5 @@
 using Garnovo.BarcodeClient;
 using Garnovo.BarcodeClient.Configuration;
-using System;
 
 namespace BarcodeClient.Sections
 {
@@ -28,9 +27,8 @@ namespace BarcodeClient.Sections
             set
             {
                 // SetProperty writes the field and raises PropertyChanged for "BaseUrl", so the
-                // settings screen sees edits; the null callback means no extra action runs after
-                // the change.
-                base.SetProperty<string>(ref this.baseUrlField, value, "BaseUrl", (Action<string, string>)null);
+                // settings screen sees edits.
+                base.SetProperty(ref this.baseUrlField, value);
             }
         }
 

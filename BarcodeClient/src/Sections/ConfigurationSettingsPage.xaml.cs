@@ -17,7 +17,7 @@ namespace BarcodeClient.Sections
             InitializeComponent();
             Title = "Settings";
 
-            Settings = (ConfigurationSettingsModel)new ConfigurationSettingsManager().GetSettings();
+            Settings = new ConfigurationSettingsManager().GetSettings();
             
             // Save stays disabled while the address is blank or a save is in progress.
             // OnSaveSettings still checks for blank in case it runs anyway.
