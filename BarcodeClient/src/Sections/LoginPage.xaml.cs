@@ -190,14 +190,13 @@ namespace BarcodeClient.Sections
                     // username; a non-empty authentication type makes IsAuthenticated true.
                     var newPrincipal = new ClaimsPrincipal(new ClaimsIdentity(new[]
                     {
-                        new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", Model.Username)
+                        new Claim(ClaimTypes.Name, Model.Username)
                     },
                     "Password"));
                     await Device.InvokeOnMainThreadAsync<IPrincipal>(() =>
                     {
-                        var principal = newPrincipal;
-                        Thread.CurrentPrincipal = principal;
-                        return principal;
+                        Thread.CurrentPrincipal = newPrincipal;
+                        return newPrincipal;
                     });
 
                     Thread.CurrentPrincipal = newPrincipal;
