@@ -144,8 +144,8 @@ namespace BarcodeClient.Sections
         private async Task<IList<BarcodeSectionDetail>> RemoveExcludedSections(IList<BarcodeSectionDetail> allSections)
         {
             List<BarcodeSectionDetail> filteredSections = new List<BarcodeSectionDetail>();
-            var pluginLoader = new PluginsService(ServiceFactory.CreateClient());
-            var excludedSections = await pluginLoader.GetExcludedClientSections();            
+            var pluginsService = new PluginsService(ServiceFactory.CreateClient());
+            var excludedSections = await pluginsService.GetExcludedClientSections();            
 
             foreach (var section in allSections)
             {

@@ -304,8 +304,8 @@ namespace Garnovo.BarcodeClient.Services
                     // ignored.
                     if (property.Value is JObject oInnerException)
                     {
-                        var properties2 = oInnerException.Properties().ToList();
-                        jsonException.InnerException = BuildJsonException(properties2);
+                        var innerProperties = oInnerException.Properties().ToList();
+                        jsonException.InnerException = BuildJsonException(innerProperties);
                     }
                 }
 
