@@ -73,7 +73,7 @@ namespace BarcodeClient.Sections
             {
                 // Only non-override sections matching an override's identity are removed, so an
                 // override never removes itself or another override.
-                result.RemoveAll(o => ((IBarcodeSectionIdentifier)o).IsEqualTo(overrideSection)
+                result.RemoveAll(o => o.IsEqualTo(overrideSection)
                     && !o.Equals(overrideSection)
                     && !o.IsOverride);
             }
